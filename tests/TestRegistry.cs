@@ -13,7 +13,9 @@ namespace WarrantyObjectChecker.Tests
 	{
 		static TestRegistry()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), "WarrantyObjectChecker.Tests." + Guid.NewGuid().ToString("N"));
+			string folder = Path.Combine(Path.GetTempPath(), "WarrantyObjectChecker.Tests.Registry");
+			if (Directory.Exists(folder))
+				Directory.Delete(folder, true);
 			Directory.CreateDirectory(folder);
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", folder);
 		}
