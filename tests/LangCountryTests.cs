@@ -87,5 +87,14 @@ namespace WarrantyObjectChecker.Tests
 
 			Assert.Throws<ArgumentException>(() => LangCountry.GetSidFromPid(ended));
 		}
+
+		[Fact]
+		public void ProductRegionCodesAreThoseOfEveryCountryInTheRegion()
+		{
+			LangCountry.RegionInfo region = LangCountry.GetProductRegionCodesForCountry("FR");
+
+			Assert.Equal("EMEA", region.CountryRegion);
+			Assert.Equal(",ABD,ABF,ABU,ABZ,ABE,ABH", region.ProductRegionCodes);
+		}
 	}
 }
