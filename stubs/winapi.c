@@ -50,9 +50,9 @@ int GetGeoInfoA(int geoid, int geotype, char *data, int size, int langid)
 {
 	(void)langid;
 	for (size_t i = 0; i < NATION_COUNT; i++) {
-		int needed = (int)strlen(nations[i].rfc1766) + 1;
 		if (nations[i].geoid != geoid || geotype != GEO_RFC1766)
 			continue;
+		int needed = (int)strlen(nations[i].rfc1766) + 1;
 		if (data == NULL || size < needed)
 			return 0;
 		memcpy(data, nations[i].rfc1766, needed);
