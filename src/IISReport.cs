@@ -214,9 +214,9 @@ namespace WarrantyObjectChecker
 				{
 					//Getting the UUID vale from the 32 bit machine only, because the warranty client is having 32 bit code.
 					string key = Common.IsHPSA9OrHigher ? @"Software\IXVEVO\System Properties" : @"Software\MellaDor\System Properties";
-					RegistryKey regKey = Registry.LocalMachine.OpenSubKey(key);
-					if (regKey != null)
-						uuid = regKey.GetValue("UUID", "").ToString();
+					using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(key))
+						if (regKey != null)
+							uuid = regKey.GetValue("UUID", "").ToString();
 				}
 				catch (Exception ex)
 				{
@@ -228,8 +228,10 @@ namespace WarrantyObjectChecker
 					try
 					{
 						//for WMI query
-						foreach (ManagementObject Mobject in wmiCall("cimv2", "Select * from Win32_ComputerSystemProduct"))
-							uuid = Mobject["UUID"]?.ToString();
+						using (ManagementObjectCollection results = wmiCall("cimv2", "Select * from Win32_ComputerSystemProduct"))
+							foreach (ManagementObject Mobject in results)
+								using (Mobject)
+									uuid = Mobject["UUID"]?.ToString();
 					}
 					catch { }
 				}
@@ -246,8 +248,8 @@ namespace WarrantyObjectChecker
 				// throws here, so callers must handle null.
 				ManagementScope scope = new ManagementScope(@"\\localhost\root\" + nSpace);
 				ObjectQuery q = new ObjectQuery(query);
-				ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, q);
-				return searcher.Get();
+				using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, q))
+					return searcher.Get();
 			}
 			catch
 			{

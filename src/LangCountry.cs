@@ -152,6 +152,7 @@ namespace WarrantyObjectChecker
 		private int gId; //holds the GEOID
 
 		private static RegionInfo RegionInfoObj = null;
+		private static string RegionInfoCountry = null; //the country RegionInfoObj was built for
 		public LangCountry()
 		{
 			gId = GetUserGeoID(GEOCLASS_NATION);
@@ -176,8 +177,10 @@ namespace WarrantyObjectChecker
 		public string GetCountryCode()
 		{
 			GetGeoInfo(gId, GEO_RFC1766, geoData, 64, CultureInfo.CurrentUICulture.LCID);
-			// The first three characters of the tag are dropped, so "en-US" gives "US".
-			return geoData.ToString().Trim().ToUpper().Substring(3);
+			// The first three characters of the tag are dropped, so "en-US" gives "US". With no
+			// location set the tag is empty, and the country is "WW", as for an empty Nation.
+			string tag = geoData.ToString().Trim().ToUpper();
+			return tag.Length > 3 ? tag.Substring(3) : "WW";
 		}
 		#region TOKEN_INFORMATION_CLASS enum
 
@@ -303,6 +306,7 @@ namespace WarrantyObjectChecker
 				string.Format("OpenProcessToken Error: {0}", Marshal.GetLastWin32Error());
 			}
 
+			process.Dispose();
 			return primaryToken;
 		}
 
@@ -402,6 +406,7 @@ namespace WarrantyObjectChecker
 			// Nation holds the GEOID as decimal text. "244" gives "US", and an empty or unlisted
 			// value gives "WW".
 			string ret = rKey.GetValue("Nation", "").ToString();
+			rKey.Close();
 			switch (ret)
 			{
 				case "3":
@@ -900,12 +905,12 @@ namespace WarrantyObjectChecker
 
 		/// <summary>
 		/// Finds the region of the given country code in the embedded mapping, then gathers the
-		/// product region codes of every country in that region. The object built on the first load
-		/// is kept in RegionInfoObj and returned to all later calls.
+		/// product region codes of every country in that region. The object built for a country is
+		/// kept in RegionInfoObj and returned to later calls for the same country.
 		/// </summary>
 		public static RegionInfo GetProductRegionCodesForCountry(string country)
 		{
-			if (RegionInfoObj == null)
+			if (RegionInfoObj == null || RegionInfoCountry != country)
 			{
 				try
 				{
@@ -916,6 +921,7 @@ namespace WarrantyObjectChecker
 					// tries again.
 					xmlDoc.Load(asm.GetManifestResourceStream("WarrantyObjectChecker.RegionCodeMappings.xml"));
 					RegionInfoObj = new RegionInfo();
+					RegionInfoCountry = country;
 					XmlNode node = xmlDoc.DocumentElement.SelectSingleNode("Country[Code='" + country + "']");
 					// An unknown country leaves both CountryRegion and ProductRegionCodes empty.
 					if (node != null)

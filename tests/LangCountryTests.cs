@@ -37,6 +37,9 @@ namespace WarrantyObjectChecker.Tests
 
 			Assert.Equal("de-de", langCountry.GetLangCountryCode());
 			Assert.Equal("DE", langCountry.GetCountryCode());
+
+			Environment.SetEnvironmentVariable("LANG", "C");
+			Assert.Equal("WW", new LangCountry().GetCountryCode());
 		}
 
 		[Fact]
@@ -95,6 +98,10 @@ namespace WarrantyObjectChecker.Tests
 
 			Assert.Equal("EMEA", region.CountryRegion);
 			Assert.Equal(",ABD,ABF,ABU,ABZ,ABE,ABH", region.ProductRegionCodes);
+
+			region = LangCountry.GetProductRegionCodesForCountry("JP");
+			Assert.Equal("APJ", region.CountryRegion);
+			Assert.Equal(",ABJ,AB2,ABG,ACJ", region.ProductRegionCodes);
 		}
 	}
 }
