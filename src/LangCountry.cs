@@ -96,7 +96,7 @@ namespace WarrantyObjectChecker
 		/// </summary>
 		private const int GEO_NATION = 0x0001;
 		private const int GEO_LATITUDE = 0x0002;
-		private const int GEO_Int32ITUDE = 0x0003;
+		private const int GEO_LONGITUDE = 0x0003;
 		private const int GEO_ISO2 = 0x0004;
 		private const int GEO_ISO3 = 0x0005;
 		private const int GEO_RFC1766 = 0x0006;
