@@ -37,11 +37,11 @@ namespace WarrantyObjectChecker
 				// still goes out.
 				strbld.Append("&Wc=" + GetFileVersion(CommonVariable.WarrantyCheckerPath + @"\HPWarrantyChecker.exe"));
 
-				string strSesionID = GetSessionID();
+				string strSessionID = GetSessionID();
 				// GetSessionID returns null when the lookup throws, and in that case the parameter
 				// is dropped entirely.
-				if (!string.IsNullOrEmpty(strSesionID))
-					strbld.Append("&SessionId=" + HttpUtility.UrlEncode(strSesionID));
+				if (!string.IsNullOrEmpty(strSessionID))
+					strbld.Append("&SessionId=" + HttpUtility.UrlEncode(strSessionID));
 
 				string wsd = GetWarrantyData("WSD");
 				if (!string.IsNullOrEmpty(wsd))
