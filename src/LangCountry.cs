@@ -161,14 +161,11 @@ namespace WarrantyObjectChecker
 		public string GetLangCountryCode()
 		{
 
-			int LCID = CultureInfo.CurrentUICulture.LCID;
 			// GetGeoInfo writes into the shared 64-character geoData buffer. Concurrent calls on
 			// one instance would therefore mix their results.
 			GetGeoInfo(gId, GEO_RFC1766, geoData, 64, CultureInfo.CurrentUICulture.LCID);
 			// The lower-cased tag, for example "en-us".
-			string lang = geoData.ToString().Trim().ToLower();
-			
-			return lang;
+			return geoData.ToString().Trim().ToLower();
 		}
 
 		/// <summary>
@@ -926,7 +923,7 @@ namespace WarrantyObjectChecker
 					// An unknown country leaves both CountryRegion and ProductRegionCodes empty.
 					if (node != null)
 					{
-						RegionInfoObj.CountryRegion = (node.SelectSingleNode("Region")).InnerText;
+						RegionInfoObj.CountryRegion = node.SelectSingleNode("Region").InnerText;
 					}
 					//Get all the Country codes that falls under the same region and get their Product region codes.
 					if (!string.IsNullOrEmpty(RegionInfoObj.CountryRegion))
@@ -936,7 +933,7 @@ namespace WarrantyObjectChecker
 							// Each entry gets a leading comma, so two countries with codes A and B
 							// give ",A,B". A Country node without RegionCodes throws and keeps
 							// only the codes gathered so far.
-							RegionInfoObj.ProductRegionCodes += "," + (countryNode.SelectSingleNode("RegionCodes")).InnerText;
+							RegionInfoObj.ProductRegionCodes += "," + countryNode.SelectSingleNode("RegionCodes").InnerText;
 						}
 					}
 				}
